@@ -1,6 +1,7 @@
 using Microsoft.VisualBasic;
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -79,7 +80,7 @@ namespace Taglib
 
                 try
                 {
-                    LocalTag.CoverGraphic = (System.Drawing.Image)(object)LocalFile.Tag.Pictures[0];
+                    LocalTag.CoverGraphic = new Bitmap(new MemoryStream(LocalFile.Tag.Pictures[0].Data.Data));
                 }
                 catch {}
 
@@ -112,7 +113,10 @@ namespace Taglib
             LocalFile.Tag.Genres = new string[] { LocalTag.Genre };
             try
             {
-                LocalFile.Tag.Pictures[0] = (IPicture)(object)LocalTag.CoverGraphic;
+                // The cover is stored as PNG. A null cover throws here, so the file keeps none.
+                MemoryStream Bild = new MemoryStream();
+                LocalTag.CoverGraphic.Save(Bild, ImageFormat.Png);
+                LocalFile.Tag.Pictures = new IPicture[] { new Picture(new ByteVector(Bild.ToArray())) };
             }
             catch {}
 
@@ -165,10 +169,70 @@ namespace Taglib
             FileStream LocalFileStream = new FileStream(Path + "tmp", FileMode.CreateNew);
             FileStream OldFile = new FileStream(Path, FileMode.Open);
             UTF8Encoding u8e = new UTF8Encoding();
+            byte[] bytes;
+
+            // The frames ReadTagID3v2 reads, mapped the same way. APIC is written only when a
+            // cover is set.
+            string[] FrameIDs = { "TIT2", "TALB", "TPE1", "TPE2", "TRCK", "APIC" };
+            string[] FrameTexts = { LocalTag.Title, LocalTag.Album, LocalTag.AlbumArtist, LocalTag.Performer, LocalTag.Track };
+            MemoryStream Frames = new MemoryStream();
+
+            for (int i = 0; i < FrameIDs.Length; i++)
+            {
+                // The first body byte is the text encoding, 3 for UTF-8.
+                MemoryStream Body = new MemoryStream();
+                Body.WriteByte(3);
+
+                if (i < FrameTexts.Length)
+                {
+                    bytes = u8e.GetBytes(FrameTexts[i]);
+                    Body.Write(bytes, 0, bytes.Length);
+                }
+                else if (LocalTag.CoverGraphic != null)
+                {
+                    // MIME type, picture type 3 (front cover) and an empty description, each
+                    // ended by a zero, then the picture.
+                    bytes = u8e.GetBytes("image/png\x00\x03\x00");
+                    Body.Write(bytes, 0, bytes.Length);
+                    LocalTag.CoverGraphic.Save(Body, ImageFormat.Png);
+                }
+                else
+                {
+                    continue;
+                }
+
+                // Frame ID, the body size as a plain 4-byte big-endian number, as ReadTagID3v2
+                // reads it, and 2 flag bytes.
+                Frames.Write(u8e.GetBytes(FrameIDs[i]), 0, 4);
+                Frames.Write(new byte[] { (byte)(Body.Length >> 24), (byte)(Body.Length >> 16), (byte)(Body.Length >> 8), (byte)Body.Length, 0, 0 }, 0, 6);
+                Body.WriteTo(Frames);
+            }
 
             //Write tag header
             LocalFileStream.Write(u8e.GetBytes("ID3"), 0, u8e.GetBytes("ID3").Length);
-            
+            // Version 2.3.0, no flags, and the size of the frames in 4 bytes of 7 bits each.
+            LocalFileStream.Write(new byte[] { 3, 0, 0, (byte)((Frames.Length >> 21) & 127), (byte)((Frames.Length >> 14) & 127), (byte)((Frames.Length >> 7) & 127), (byte)(Frames.Length & 127) }, 0, 7);
+            Frames.WriteTo(LocalFileStream);
+
+            // The audio follows without the old ID3v2 tag, if any: its 10-byte header ends in its
+            // size, 4 bytes of 7 bits each.
+            bytes = new byte[10];
+            OldFile.Read(bytes, 0, 10);
+            if (u8e.GetString(bytes, 0, 3) == "ID3")
+            {
+                OldFile.Position = 10 + (bytes[6] << 21) + (bytes[7] << 14) + (bytes[8] << 7) + bytes[9];
+            }
+            else
+            {
+                OldFile.Position = 0;
+            }
+            OldFile.CopyTo(LocalFileStream);
+
+            OldFile.Close();
+            LocalFileStream.Close();
+            System.IO.File.Delete(Path);
+            System.IO.File.Move(Path + "tmp", Path);
+
             return true;
         }
 
@@ -506,17 +570,22 @@ namespace Taglib
                                 // both loops it covers the encoding byte, the MIME string with its
                                 // terminator, the picture type byte and the description with its
                                 // terminator. For example, MIME "ab" and description "x" give 4 +
-                                // 3 = 7.
+                                // 3 = 7. With encoding 1 or 2 (UTF-16) the description is read in
+                                // 2-byte units up to a 2-byte zero, so "x" with its byte-order mark
+                                // gives 4 + 7 = 11.
                                 int Pos = 2;
 
                                 bytes = new byte[1];
                                 LocalFileStream.Read(bytes, 0, 1);
+                                TrackType = Convert.ToInt16(bytes[0]);
+                                int Width = (TrackType == 1 || TrackType == 2) ? 2 : 1;
 
                                 bytes = new byte[1];
                                 LocalFileStream.Read(bytes, 0, 1);
 
-                                // Each loop adds one per byte read past the first, so the
-                                // terminating zero is counted without a separate increment.
+                                // Each loop adds one per byte (in the description, Width per
+                                // unit) read past the first, so the terminating zero is counted
+                                // without a separate increment.
                                 while (Convert.ToInt16(bytes[0]) != 0)
                                 {
                                     Pos += 1;
@@ -526,16 +595,16 @@ namespace Taglib
                                 Pos += 1;
                                 bytes = new byte[1];
                                 LocalFileStream.Read(bytes, 0, 1);
-                                bytes = new byte[1];
-                                LocalFileStream.Read(bytes, 0, 1);
+                                bytes = new byte[Width];
+                                LocalFileStream.Read(bytes, 0, Width);
 
-                                while (Convert.ToInt16(bytes[0]) != 0)
+                                while (Convert.ToInt16(bytes[0]) != 0 || Convert.ToInt16(bytes[Width - 1]) != 0)
                                 {
-                                    Pos += 1;
-                                    bytes = new byte[1];
-                                    LocalFileStream.Read(bytes, 0, 1);
+                                    Pos += Width;
+                                    bytes = new byte[Width];
+                                    LocalFileStream.Read(bytes, 0, Width);
                                 }
-                                Pos += 1;
+                                Pos += Width;
                                 // Picture data is whatever remains of the frame after the header
                                 // fields. It is only decoded when at least one byte is left.
                                 if (WriteLength - Pos > 0)
