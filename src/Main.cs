@@ -289,7 +289,7 @@ namespace Taglib
             byte[] bytes;
             Tag LocalTag = new Tag();
 
-            FileStream LocalFileStream = new FileStream(Path, FileMode.Open);
+            FileStream LocalFileStream = new FileStream(Path, FileMode.Open, FileAccess.Read);
             ASCIIEncoding ascii = new ASCIIEncoding();
             string HasTag = "";
 
@@ -349,7 +349,7 @@ namespace Taglib
             byte[] bytes;
             Tag LocalTag = new Tag();
 
-            FileStream LocalFileStream = new FileStream(Path, FileMode.Open);
+            FileStream LocalFileStream = new FileStream(Path, FileMode.Open, FileAccess.Read);
             string Has_tag = "";
 
             Encoding enc;
@@ -428,9 +428,9 @@ namespace Taglib
                         case "TIT2":
                             bytes = new byte[1];
                             LocalFileStream.Read(bytes, 0, 1);
-                            // The first body byte selects the text encoding: 0 ASCII, 1 and 2
-                            // UTF-16 via UnicodeEncoding, 3 UTF-8. Any other value falls back to
-                            // ASCII.
+                            // The first body byte selects the text encoding: 0 ASCII, 1 UTF-16
+                            // via UnicodeEncoding, 2 big-endian UTF-16 without a byte-order mark,
+                            // 3 UTF-8. Any other value falls back to ASCII.
                             TrackType = Convert.ToInt16(bytes[0]);
                             switch (TrackType)
                             {
@@ -441,7 +441,7 @@ namespace Taglib
                                     enc = new UnicodeEncoding();
                                     break;
                                 case 2:
-                                    enc = new UnicodeEncoding();
+                                    enc = new UnicodeEncoding(true, false);
                                     break;
                                 case 3:
                                     enc = new UTF8Encoding();
@@ -477,7 +477,7 @@ namespace Taglib
                                     enc = new UnicodeEncoding();
                                     break;
                                 case 2:
-                                    enc = new UnicodeEncoding();
+                                    enc = new UnicodeEncoding(true, false);
                                     break;
                                 case 3:
                                     enc = new UTF8Encoding();
@@ -511,7 +511,7 @@ namespace Taglib
                                     enc = new UnicodeEncoding();
                                     break;
                                 case 2:
-                                    enc = new UnicodeEncoding();
+                                    enc = new UnicodeEncoding(true, false);
                                     break;
                                 case 3:
                                     enc = new UTF8Encoding();
@@ -543,7 +543,7 @@ namespace Taglib
                                     enc = new UnicodeEncoding();
                                     break;
                                 case 2:
-                                    enc = new UnicodeEncoding();
+                                    enc = new UnicodeEncoding(true, false);
                                     break;
                                 case 3:
                                     enc = new UTF8Encoding();
@@ -613,7 +613,9 @@ namespace Taglib
                                     LocalFileStream.Read(bytes, 0, WriteLength - Pos);
 
                                     MemoryStream Bild = new MemoryStream(bytes);
-                                    LocalTag.CoverGraphic = new Bitmap(Bild);
+                                    // A copy, as a Bitmap read from a stream needs that stream
+                                    // open for as long as it lives.
+                                    LocalTag.CoverGraphic = new Bitmap(new Bitmap(Bild));
                                     Bild.Close();
                                     Bild.Dispose();
                                 }
@@ -637,7 +639,7 @@ namespace Taglib
                                     enc = new UnicodeEncoding();
                                     break;
                                 case 2:
-                                    enc = new UnicodeEncoding();
+                                    enc = new UnicodeEncoding(true, false);
                                     break;
                                 case 3:
                                     enc = new UTF8Encoding();
