@@ -350,22 +350,22 @@ namespace Taglib
             Tag LocalTag = new Tag();
 
             FileStream LocalFileStream = new FileStream(Path, FileMode.Open, FileAccess.Read);
-            string Has_tag = "";
+            string HasTag = "";
 
             Encoding enc;
 
             UTF8Encoding u8e = new UTF8Encoding();
             string WriteString = "";
             int WriteLength = 0;
-            string strLetter = "";
+            string FrameID = "";
 
             LocalTag.Path = Path;
 
             bytes = new byte[3];
             LocalFileStream.Read(bytes, 0, 3);
-            Has_tag = u8e.GetString(bytes);
+            HasTag = u8e.GetString(bytes);
 
-            if (Has_tag == "ID3")
+            if (HasTag == "ID3")
             {
                 //Version
                 bytes = new byte[3];
@@ -397,7 +397,7 @@ namespace Taglib
                     //Type
                     bytes = new byte[4];
                     LocalFileStream.Read(bytes, 0, 4);
-                    strLetter = u8e.GetString(bytes);
+                    FrameID = u8e.GetString(bytes);
 
                     //Size
                     LocalFileStream.Read(bytes, 0, 4);
@@ -417,13 +417,13 @@ namespace Taglib
                     bytes = new byte[2];
                     // The two flag bytes are consumed but not interpreted.
                     LocalFileStream.Read(bytes, 0, 2);
-                    int TrackType = 0;
+                    int TextEncoding = 0;
 
                     // Any character that is not a word character, whitespace or one of the listed
                     // punctuation marks is stripped from decoded text.
                     string strPattern = @"[^\w\s\.@~!@#\$%\^\&\*\(\)\-\=\+\[\]\\\;\'\:\""\,\/\<\>\?\`\{\}-]";
 
-                    switch (strLetter.ToUpper())
+                    switch (FrameID.ToUpper())
                     {
                         case "TIT2":
                             bytes = new byte[1];
@@ -431,8 +431,8 @@ namespace Taglib
                             // The first body byte selects the text encoding: 0 ASCII, 1 UTF-16
                             // via UnicodeEncoding, 2 big-endian UTF-16 without a byte-order mark,
                             // 3 UTF-8. Any other value falls back to ASCII.
-                            TrackType = Convert.ToInt16(bytes[0]);
-                            switch (TrackType)
+                            TextEncoding = Convert.ToInt16(bytes[0]);
+                            switch (TextEncoding)
                             {
                                 case 0:
                                     enc = new ASCIIEncoding();
@@ -467,8 +467,8 @@ namespace Taglib
                         case "TALB":
                             bytes = new byte[1];
                             LocalFileStream.Read(bytes, 0, 1);
-                            TrackType = Convert.ToInt16(bytes[0]);
-                            switch (TrackType)
+                            TextEncoding = Convert.ToInt16(bytes[0]);
+                            switch (TextEncoding)
                             {
                                 case 0:
                                     enc = new ASCIIEncoding();
@@ -501,8 +501,8 @@ namespace Taglib
                         case "TPE1":
                             bytes = new byte[1];
                             LocalFileStream.Read(bytes, 0, 1);
-                            TrackType = Convert.ToInt16(bytes[0]);
-                            switch (TrackType)
+                            TextEncoding = Convert.ToInt16(bytes[0]);
+                            switch (TextEncoding)
                             {
                                 case 0:
                                     enc = new ASCIIEncoding();
@@ -533,8 +533,8 @@ namespace Taglib
                         case "TPE2":
                             bytes = new byte[1];
                             LocalFileStream.Read(bytes, 0, 1);
-                            TrackType = Convert.ToInt16(bytes[0]);
-                            switch (TrackType)
+                            TextEncoding = Convert.ToInt16(bytes[0]);
+                            switch (TextEncoding)
                             {
                                 case 0:
                                     enc = new ASCIIEncoding();
@@ -577,8 +577,8 @@ namespace Taglib
 
                                 bytes = new byte[1];
                                 LocalFileStream.Read(bytes, 0, 1);
-                                TrackType = Convert.ToInt16(bytes[0]);
-                                int Width = (TrackType == 1 || TrackType == 2) ? 2 : 1;
+                                TextEncoding = Convert.ToInt16(bytes[0]);
+                                int Width = (TextEncoding == 1 || TextEncoding == 2) ? 2 : 1;
 
                                 bytes = new byte[1];
                                 LocalFileStream.Read(bytes, 0, 1);
@@ -629,8 +629,8 @@ namespace Taglib
                         case "TRCK":
                             bytes = new byte[1];
                             LocalFileStream.Read(bytes, 0, 1);
-                            TrackType = Convert.ToInt16(bytes[0]);
-                            switch (TrackType)
+                            TextEncoding = Convert.ToInt16(bytes[0]);
+                            switch (TextEncoding)
                             {
                                 case 0:
                                     enc = new ASCIIEncoding();
