@@ -377,7 +377,7 @@ namespace Taglib
 
                 // Reads the size from the low three bytes as a plain big-endian number and ignores
                 // byte 0. For example, bytes 00 00 02 10 give 2*256 + 16 = 528.
-                long IdSizeLeft = (Convert.ToInt32(bytes[3]) + Convert.ToInt32(bytes[2]) * 256 + Convert.ToInt32(bytes[1]) * 65536);
+                long IdSizeLeft = (bytes[3] + bytes[2] * 256 + bytes[1] * 65536);
                 // Clamps a declared size larger than the file. For example, a 1000-byte file
                 // declaring 5000 gives 989.
                 if (IdSizeLeft > LocalFileStream.Length) {
@@ -403,7 +403,7 @@ namespace Taglib
                     LocalFileStream.Read(bytes, 0, 4);
                     // Frame size uses the same three-byte big-endian reading as the header size
                     // and counts everything after the 2 flag bytes.
-                    WriteLength = Convert.ToInt32(bytes[3]) + Convert.ToInt32(bytes[2]) * 256 + Convert.ToInt32(bytes[1]) * 65536;
+                    WriteLength = bytes[3] + bytes[2] * 256 + bytes[1] * 65536;
 
                     //Stop at padding or at a frame that runs past the end of the file
                     if (WriteLength < 1 || WriteLength > LocalFileStream.Length - LocalFileStream.Position - 2)
@@ -431,7 +431,7 @@ namespace Taglib
                             // The first body byte selects the text encoding: 0 ASCII, 1 UTF-16
                             // via UnicodeEncoding, 2 big-endian UTF-16 without a byte-order mark,
                             // 3 UTF-8. Any other value falls back to ASCII.
-                            TextEncoding = Convert.ToInt16(bytes[0]);
+                            TextEncoding = bytes[0];
                             switch (TextEncoding)
                             {
                                 case 0:
@@ -467,7 +467,7 @@ namespace Taglib
                         case "TALB":
                             bytes = new byte[1];
                             LocalFileStream.Read(bytes, 0, 1);
-                            TextEncoding = Convert.ToInt16(bytes[0]);
+                            TextEncoding = bytes[0];
                             switch (TextEncoding)
                             {
                                 case 0:
@@ -501,7 +501,7 @@ namespace Taglib
                         case "TPE1":
                             bytes = new byte[1];
                             LocalFileStream.Read(bytes, 0, 1);
-                            TextEncoding = Convert.ToInt16(bytes[0]);
+                            TextEncoding = bytes[0];
                             switch (TextEncoding)
                             {
                                 case 0:
@@ -533,7 +533,7 @@ namespace Taglib
                         case "TPE2":
                             bytes = new byte[1];
                             LocalFileStream.Read(bytes, 0, 1);
-                            TextEncoding = Convert.ToInt16(bytes[0]);
+                            TextEncoding = bytes[0];
                             switch (TextEncoding)
                             {
                                 case 0:
@@ -577,7 +577,7 @@ namespace Taglib
 
                                 bytes = new byte[1];
                                 LocalFileStream.Read(bytes, 0, 1);
-                                TextEncoding = Convert.ToInt16(bytes[0]);
+                                TextEncoding = bytes[0];
                                 int Width = (TextEncoding == 1 || TextEncoding == 2) ? 2 : 1;
 
                                 bytes = new byte[1];
@@ -586,7 +586,7 @@ namespace Taglib
                                 // Each loop adds one per byte (in the description, Width per
                                 // unit) read past the first, so the terminating zero is counted
                                 // without a separate increment.
-                                while (Convert.ToInt16(bytes[0]) != 0)
+                                while (bytes[0] != 0)
                                 {
                                     Pos += 1;
                                     bytes = new byte[1];
@@ -598,7 +598,7 @@ namespace Taglib
                                 bytes = new byte[Width];
                                 LocalFileStream.Read(bytes, 0, Width);
 
-                                while (Convert.ToInt16(bytes[0]) != 0 || Convert.ToInt16(bytes[Width - 1]) != 0)
+                                while (bytes[0] != 0 || bytes[Width - 1] != 0)
                                 {
                                     Pos += Width;
                                     bytes = new byte[Width];
@@ -629,7 +629,7 @@ namespace Taglib
                         case "TRCK":
                             bytes = new byte[1];
                             LocalFileStream.Read(bytes, 0, 1);
-                            TextEncoding = Convert.ToInt16(bytes[0]);
+                            TextEncoding = bytes[0];
                             switch (TextEncoding)
                             {
                                 case 0:
